@@ -1,0 +1,11 @@
+using System;
+
+namespace SniperRemote.Dtos.PlayerLoadoutStore {
+    [Serializable]
+    public class PlayerLoadoutRequestDto {
+        public int Tier;
+    }
+
+    [Serializable]
+    public class PlayerLoadoutDto { }
+}
