@@ -193,12 +193,10 @@ namespace SniperRemote.Client {
                 s_Cache.m_CardCollection.Clear();
             }
 
-            // cache locally.
-            foreach (var kv in dto.ToDictionary()) {
+            // cache locally, encrypting only the saved entries.
+            foreach (var kv in DataCache.EncryptDictionary(dto.ToDictionary())) {
                 s_Cache.m_CardCollection[kv.Key] = kv.Value;
             }
-
-            s_Cache.m_CardCollection = DataCache.EncryptDictionary(s_Cache.m_CardCollection);
 
             // send to server.
             var s = JsonUtility.ToJson(dto);
@@ -671,9 +669,7 @@ namespace SniperRemote.Client {
 
             // cache
             for (int c = 0; c < dto.CardIndices.Length; ++c) {
-                // This stores the raw index without EncryptInt, unlike the values written at
-                // connect time.
-                s_Cache.deckConfigurations[deckIndex, c] = dto.CardIndices[c];
+                s_Cache.m_DeckConfigurations[deckIndex, c] = DataCache.EncryptInt("deckConfigurations", dto.CardIndices[c]);
             }
 
             // send
@@ -690,7 +686,7 @@ namespace SniperRemote.Client {
 
             // cache
             for (int c = 0; c < dto.CardIndices.Length; ++c) {
-                s_Cache.gearConfigurations[deckIndex, c] = dto.CardIndices[c];
+                s_Cache.m_GearConfigurations[deckIndex, c] = DataCache.EncryptInt("gearConfigurations", dto.CardIndices[c]);
             }
 
             // send
