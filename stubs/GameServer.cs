@@ -47,12 +47,15 @@ namespace Stubs
         {
             var file = JObject.Parse(File.ReadAllText(path));
             var server = new GameServer(url, (string)file["userId"]);
-            foreach (var item in (JObject)file["initData"]) {
+            foreach (var item in (JObject)file["initData"])
+            {
                 server.InitData[item.Key] = item.Value.ToString(Formatting.None);
             }
             var replies = (JObject)file["replies"];
-            if (replies != null) {
-                foreach (var reply in replies) {
+            if (replies != null)
+            {
+                foreach (var reply in replies)
+                {
                     server.SetReply(reply.Key, (int)reply.Value["code"], reply.Value["body"].ToString(Formatting.None));
                 }
             }
@@ -72,7 +75,8 @@ namespace Stubs
             var signal = scope + "/" + name;
             Received.Add(new KeyValuePair<string, string>(signal, json));
             KeyValuePair<int, string> reply;
-            if (m_Replies.TryGetValue(signal, out reply)) {
+            if (m_Replies.TryGetValue(signal, out reply))
+            {
                 return reply;
             }
             return new KeyValuePair<int, string>(k_NoReplyCode, "No reply for " + signal + ".");

@@ -55,12 +55,14 @@ namespace ShadowNet.SignalClient
         public bool Connect(string url, AuthenticationPayload payload,
                             Action<string, Dictionary<string, string>> success, Action<int, string> fail)
         {
-            if (string.IsNullOrEmpty(url)) {
+            if (string.IsNullOrEmpty(url))
+            {
                 return false;
             }
 
             var server = GameServer.Find(url);
-            if (server == null) {
+            if (server == null)
+            {
                 var error = "No game server at " + url + ".";
                 connectionErrorEvent?.Invoke(k_NotFoundCode, error);
                 fail(k_NotFoundCode, error);
@@ -74,7 +76,8 @@ namespace ShadowNet.SignalClient
 
         public void SendSignal(string scope, string name, string json, Action<int, TimeSpan, string> callback)
         {
-            if (m_Server == null) {
+            if (m_Server == null)
+            {
                 var error = "Not connected.";
                 connectionErrorEvent?.Invoke(k_NotConnectedCode, error);
                 callback(k_NotConnectedCode, TimeSpan.Zero, error);

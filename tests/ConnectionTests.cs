@@ -53,12 +53,14 @@ namespace SniperRemote.Client.Tests
             var errors = 0;
             ConnectionErrorDelegate onError = (errorCode, error) => errors++;
             RemoteApi.connectionErrorEvent += onError;
-            try {
+            try
+            {
                 Assert.False(RemoteApi.ConnectAnonymous("", "device-1", null, (failCode, error) => code = failCode));
                 Assert.Equal(0, code);
                 Assert.True(RemoteApi.ConnectAnonymous("test://nowhere", "device-1", null, (failCode, error) => code = failCode));
             }
-            finally {
+            finally
+            {
                 RemoteApi.connectionErrorEvent -= onError;
             }
             Assert.Equal(404, code);
@@ -90,10 +92,12 @@ namespace SniperRemote.Client.Tests
             var received = new List<string>();
             Assert.Throws<Exception>(() => RemoteApi.RegisterInitHandler("gunCollection", received.Add));
             RemoteApi.RegisterInitHandler("guns", received.Add);
-            try {
+            try
+            {
                 Connect();
             }
-            finally {
+            finally
+            {
                 RemoteApi.DeregisterInitHandler("guns");
             }
             RemoteApi.Disconnect();

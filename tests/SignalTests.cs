@@ -34,10 +34,12 @@ namespace SniperRemote.Client.Tests
             var log = new StringWriter();
             var standardError = Console.Error;
             Console.SetError(log);
-            try {
+            try
+            {
                 RemoteApi.GetCardStoreData(store => throw new InvalidOperationException("boom"), fail => { });
             }
-            finally {
+            finally
+            {
                 Console.SetError(standardError);
             }
             Assert.Contains("SniperRemote.Client.CallbackException", log.ToString());
@@ -200,7 +202,8 @@ namespace SniperRemote.Client.Tests
         public void Purchases_ReservedTestIdsGoToTheTestSignals()
         {
             Connect();
-            foreach (var productId in new[] { "android.test.purchased", "gems_100" }) {
+            foreach (var productId in new[] { "android.test.purchased", "gems_100" })
+            {
                 Fails<BeginPurchaseResponse>((ok, fail) =>
                     RemoteApi.BeginPurchase(new BeginPurchaseRequest { productId = productId }, ok, fail));
                 Fails<CancelPurchaseResponse>((ok, fail) =>
