@@ -36,7 +36,7 @@ namespace ShadowNet.SignalClient
         GameServer m_Server;
 
         public bool IsOpen { get { return m_Server != null; } }
-        public bool IsClosed { get { return m_Server == null; } }
+        public bool IsClosed { get { return !IsOpen; } }
 
         public event ConnectionErrorDelegate connectionErrorEvent;
         public event ConnectionClosedDelegate connectionClosedEvent;
