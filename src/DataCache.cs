@@ -116,10 +116,8 @@ namespace SniperRemote.Client
         public int GetCurrency(string key)
         {
             int value;
-            // A missing key leaves value at 0, and that 0 is still run through DecryptInt, like
-            // any stored value.
-            m_currencyStore.TryGetValue(key, out value);
-            return DecryptInt(key, value);
+            // A missing key reads as 0; only a stored value is run through DecryptInt.
+            return m_currencyStore.TryGetValue(key, out value) ? DecryptInt(key, value) : 0;
         }
 
         /// <summary>

@@ -16,6 +16,7 @@ namespace SniperRemote.Client.Tests
             Assert.Equal(1200, cache.xp);
             Assert.Equal(new[] { 3, 4, 250, 10 }, new[] { cache.tier, cache.highestTier, cache.medals, cache.wageredMedals });
             Assert.Equal(100, cache.GetCurrency("gold"));
+            Assert.Equal(0, cache.GetCurrency("silver"));
             Assert.Equal("x", cache.GetGameValue("a.1"));
             Assert.Equal(2, cache.gunCollection["rifle"]);
             Assert.Equal(5, cache.playerStatDictionary["kills"]);
