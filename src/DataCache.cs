@@ -215,35 +215,35 @@ namespace SniperRemote.Client
         {
 
             Dictionary<string, string> output = new Dictionary<string, string>();
-            using (var pair = dict.GetEnumerator())
-                while (pair.MoveNext())
-                    output.Add(pair.Current.Key, EncryptOther(pair.Current.Key, pair.Current.Value));
+            using (var enumerator = dict.GetEnumerator())
+                while (enumerator.MoveNext())
+                    output.Add(enumerator.Current.Key, EncryptOther(enumerator.Current.Key, enumerator.Current.Value));
             return output;
         }
 
         internal static Dictionary<string, int> EncryptDictionary(Dictionary<string, int> dict)
         {
             Dictionary<string, int> output = new Dictionary<string, int>();
-            using (var pair = dict.GetEnumerator())
-                while (pair.MoveNext())
-                    output.Add(pair.Current.Key, EncryptInt(pair.Current.Key, pair.Current.Value));
+            using (var enumerator = dict.GetEnumerator())
+                while (enumerator.MoveNext())
+                    output.Add(enumerator.Current.Key, EncryptInt(enumerator.Current.Key, enumerator.Current.Value));
             return output;
         }
 
         internal static Dictionary<string, CardCollectionEntry> EncryptDictionary(Dictionary<string, CardCollectionEntry> dict)
         {
             Dictionary<string, CardCollectionEntry> output = new Dictionary<string, CardCollectionEntry>();
-            using (var pair = dict.GetEnumerator())
-                while (pair.MoveNext())
+            using (var enumerator = dict.GetEnumerator())
+                while (enumerator.MoveNext())
                 {
                     // All four fields share the entry key, so decryption must use that same key
                     // for each field.
                     var value = new CardCollectionEntry();
-                    value.Count = EncryptInt(pair.Current.Key, pair.Current.Value.Count);
-                    value.Index = EncryptInt(pair.Current.Key, pair.Current.Value.Index);
-                    value.Level = EncryptInt(pair.Current.Key, pair.Current.Value.Level);
-                    value.TotalAcquired = EncryptInt(pair.Current.Key, pair.Current.Value.TotalAcquired);
-                    output.Add(pair.Current.Key, value);
+                    value.Count = EncryptInt(enumerator.Current.Key, enumerator.Current.Value.Count);
+                    value.Index = EncryptInt(enumerator.Current.Key, enumerator.Current.Value.Index);
+                    value.Level = EncryptInt(enumerator.Current.Key, enumerator.Current.Value.Level);
+                    value.TotalAcquired = EncryptInt(enumerator.Current.Key, enumerator.Current.Value.TotalAcquired);
+                    output.Add(enumerator.Current.Key, value);
                 }
             return output;
         }
@@ -251,24 +251,24 @@ namespace SniperRemote.Client
         internal static Dictionary<string, int> DecryptDictionary(Dictionary<string, int> dict)
         {
             Dictionary<string, int> output = new Dictionary<string, int>();
-            using (var pair = dict.GetEnumerator())
-                while (pair.MoveNext())
-                    output.Add(pair.Current.Key, DecryptInt(pair.Current.Key, pair.Current.Value));
+            using (var enumerator = dict.GetEnumerator())
+                while (enumerator.MoveNext())
+                    output.Add(enumerator.Current.Key, DecryptInt(enumerator.Current.Key, enumerator.Current.Value));
             return output;
         }
 
         internal static Dictionary<string, CardCollectionEntry> DecryptDictionary(Dictionary<string, CardCollectionEntry> dict)
         {
             Dictionary<string, CardCollectionEntry> output = new Dictionary<string, CardCollectionEntry>();
-            using (var pair = dict.GetEnumerator())
-                while (pair.MoveNext())
+            using (var enumerator = dict.GetEnumerator())
+                while (enumerator.MoveNext())
                 {
                     var value = new CardCollectionEntry();
-                    value.Count = DecryptInt(pair.Current.Key, pair.Current.Value.Count);
-                    value.Index = DecryptInt(pair.Current.Key, pair.Current.Value.Index);
-                    value.Level = DecryptInt(pair.Current.Key, pair.Current.Value.Level);
-                    value.TotalAcquired = DecryptInt(pair.Current.Key, pair.Current.Value.TotalAcquired);
-                    output.Add(pair.Current.Key, value);
+                    value.Count = DecryptInt(enumerator.Current.Key, enumerator.Current.Value.Count);
+                    value.Index = DecryptInt(enumerator.Current.Key, enumerator.Current.Value.Index);
+                    value.Level = DecryptInt(enumerator.Current.Key, enumerator.Current.Value.Level);
+                    value.TotalAcquired = DecryptInt(enumerator.Current.Key, enumerator.Current.Value.TotalAcquired);
+                    output.Add(enumerator.Current.Key, value);
                 }
             return output;
         }
