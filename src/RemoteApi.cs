@@ -44,8 +44,7 @@ namespace SniperRemote.Client {
             // loads.
             var go = new GameObject("SignalManagerSingleton");
             UnityEngine.Object.DontDestroyOnLoad(go);
-            var mgr = go.AddComponent<SignalManager>();
-            return mgr;
+            return go.AddComponent<SignalManager>();
         }
 
         /// <summary>
@@ -425,8 +424,7 @@ namespace SniperRemote.Client {
 
             //leader board url
            if(initData.TryGetValue("leaderboard_urls", out str)){
-                var leaderUrls = JsonUtility.FromJson<LeaderboardUrlsDto>(str);
-                s_Cache.m_LeaderBoardUrlsDto = leaderUrls;
+                s_Cache.m_LeaderBoardUrlsDto = JsonUtility.FromJson<LeaderboardUrlsDto>(str);
             }
             else {
                 throw new Exception("Missing leaderboard_urls in init data payload.");
@@ -434,8 +432,7 @@ namespace SniperRemote.Client {
 
             //avatar
            if(initData.TryGetValue("avatar", out str)){
-                var avatar = JsonUtility.FromJson<AvatarDto>(str);
-                s_Cache.m_MyAvatar = avatar;
+                s_Cache.m_MyAvatar = JsonUtility.FromJson<AvatarDto>(str);
             }
             else {
                 throw new Exception("Missing avatar in init data payload.");
@@ -506,8 +503,7 @@ namespace SniperRemote.Client {
 
             // equipped guns
             if(initData.TryGetValue("equippedGuns", out str)) {
-                var equippedGuns = JsonUtility.FromJson<EquippedGunsDto>(str);
-                s_Cache.m_EquippedGuns = equippedGuns;
+                s_Cache.m_EquippedGuns = JsonUtility.FromJson<EquippedGunsDto>(str);
             }
             else {
                 throw new Exception("Missing equipped guns in init data payload.");
@@ -1073,7 +1069,7 @@ namespace SniperRemote.Client {
         {
             // The whole currency store is replaced with the server's dictionary, so currencies
             // missing from the response are dropped from the cache.
-            cache.m_currencyStore = DataCache.EncryptDictionary(((DictionaryDto<int>)response.currencyDict).ToDictionary());
+            cache.m_currencyStore = DataCache.EncryptDictionary(response.currencyDict.ToDictionary());
             // The callback is optional here, unlike in most methods.
             if (callback == null) return;
             callback(response);
