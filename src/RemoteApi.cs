@@ -463,15 +463,15 @@ namespace SniperRemote.Client {
             if(initData.TryGetValue("gearConfiguration", out str)) {
             	// Gear configurations share the deck DTO and the same sizing rule: at least one
             	// configuration, and none shorter than the first.
-            	var deckConfig = JsonUtility.FromJson<MultiDeckConfigurationDto>(str);
-            	int nDecks = deckConfig.Configurations.Length;
-            	int nCards = deckConfig.Configurations[0].CardIndices.Length;
+            	var gearConfig = JsonUtility.FromJson<MultiDeckConfigurationDto>(str);
+            	int nDecks = gearConfig.Configurations.Length;
+            	int nCards = gearConfig.Configurations[0].CardIndices.Length;
 
             	s_Cache.m_GearConfigurations = new int[nDecks, nCards];
 
             	for (int d = 0; d < nDecks; ++d) {
             		for (int c = 0; c < nCards; ++c) {
-            			s_Cache.m_GearConfigurations[d, c] = DataCache.EncryptInt("gearConfigurations", deckConfig.Configurations[d].CardIndices[c]);
+            			s_Cache.m_GearConfigurations[d, c] = DataCache.EncryptInt("gearConfigurations", gearConfig.Configurations[d].CardIndices[c]);
             		}
             	}
             }
