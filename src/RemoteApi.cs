@@ -825,13 +825,13 @@ namespace SniperRemote.Client {
         /// Get profile data for the users in the given dto asynchronously via the given
         /// success and fail callbacks.
         /// </summary>
-        public static void GetProfiles(UserIdListDto wageredDto, Action<UserProfilesDto> successCallback,
+        public static void GetProfiles(UserIdListDto userIdListDto, Action<UserProfilesDto> successCallback,
                                        Action<FailResponse> failCallback)
         {
             var adapter = new CallbackAdapter<UserProfilesDto>(successCallback, failCallback);
 
             manager.SendSignal("PublicProfileScope", "GetProfiles",
-                               JsonUtility.ToJson(wageredDto), adapter.Invoke);
+                               JsonUtility.ToJson(userIdListDto), adapter.Invoke);
         }
 
         /// <summary>
@@ -917,7 +917,7 @@ namespace SniperRemote.Client {
         /// Notify server about the match score and result so that it can update trophy count
         /// and send back the new rank asynchronously via the given success and fail callbacks.
         /// </summary>
-        public static void EndPVPSession(PvPSubmitScoreRankDto matcRes, Action<bool> successCallback,
+        public static void EndPVPSession(PvPSubmitScoreRankDto matchResult, Action<bool> successCallback,
                                          Action<FailResponse> failCallback)
         {
             if (successCallback == null) {
@@ -942,7 +942,7 @@ namespace SniperRemote.Client {
 
 
             manager.SendSignal("PVPSessionScope", "EndSession",
-                               JsonUtility.ToJson(matcRes), adapter.Invoke);
+                               JsonUtility.ToJson(matchResult), adapter.Invoke);
         }
 
         /// <summary>
@@ -1193,8 +1193,8 @@ namespace SniperRemote.Client {
         /// Send the request for google login to server asynchronously via the given success
         /// and fail callbacks.
         /// </summary>
-        /// <param name="gcDto">Social sign in request dto.</param>
-        public static void GooglePlayGameServiceSignIn(SocialSignInRequestDto gcDto,
+        /// <param name="signInDto">Social sign in request dto.</param>
+        public static void GooglePlayGameServiceSignIn(SocialSignInRequestDto signInDto,
                                                        Action<SocialSignInResponseDto> successCallback,
                                                        Action<FailResponse> failCallback)
         {
@@ -1204,7 +1204,7 @@ namespace SniperRemote.Client {
             var adapter = new CallbackAdapter<SocialSignInResponseDto>(successCallback, failCallback);
 
             manager.SendSignal("SocialProfileScope", "GooglePlayGameServiceSignIn",
-                               JsonUtility.ToJson(gcDto), adapter.Invoke);
+                               JsonUtility.ToJson(signInDto), adapter.Invoke);
         }
 
         /// <summary>
