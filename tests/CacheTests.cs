@@ -7,7 +7,7 @@ using Xunit;
 namespace SniperRemote.Client.Tests
 {
     /// <summary>
-    /// Jobs that store into the cache before sending their signal.
+    /// Calls that store into the cache before sending their signal.
     /// </summary>
     public class CacheTests : RemoteApiTest
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace SniperRemote.Client.Tests
 {
     /// <summary>
-    /// Jobs that send a signal and take the server's answer, and the rules they rest on.
+    /// Calls that send a signal and take the server's answer, and the rules they rest on.
     /// </summary>
     public class SignalTests : RemoteApiTest
     {
